@@ -7,7 +7,7 @@ using Android.Graphics.Drawables;
 using System;
 using Android.Graphics;
 using ZXing;
-using ZXing.Qrcode;
+using ZXing.QrCode;
 
 namespace syroNex
 {
