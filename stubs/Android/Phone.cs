@@ -197,7 +197,8 @@ namespace Android
         /// <summary>Runs one command (after waiting until idle) and returns what was printed since the last Do.</summary>
         public string Do(string command)
         {
-            WaitIdle();
+            // The network is switched at any moment, as a user can; the other commands wait for the app.
+            if (!command.Trim().StartsWith("network ")) WaitIdle();
             Run(command.Trim());
             lock (output)
             {
