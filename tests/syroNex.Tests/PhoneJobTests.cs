@@ -65,6 +65,7 @@ namespace syroNex.Tests
 
             Assert.StartsWith("viewLogin", login);
             Assert.EndsWith("@60,426 600x106", view(login, "Login_TxtUsername"));
+            Assert.EndsWith("@210,245 300x138", view(login, "Login_Image"));
             Assert.EndsWith("disabled", view(login, "Login_BtnContinue"));
             Assert.Equal("720", stored(lab, "select Value from clsTableKeyValueDictionary where Property = 'ScreenWidth'"));
             Assert.Contains("\"Height\":1280", stored(lab, "select Value from clsTableKeyValueDictionary where Property = 'LayoutGrid'"));
@@ -293,7 +294,7 @@ namespace syroNex.Tests
             run(lab, Credentials + "tap Login_Switch\ntap Login_BtnContinue\nwait viewFleetsList");
             var login = screens(run(lab, "wait viewLogin\nscreen", "--size 720x1280")).Single();
 
-            Assert.Contains("\"tech\" @90,640 900x160", view(login, "Login_TxtUsername"));
+            Assert.EndsWith("\"tech\" @90,640 900x160", view(login, "Login_TxtUsername"));
             Assert.Contains("\"\"", view(login, "Login_TxtPassword"));
             Assert.EndsWith("checked", view(login, "Login_Switch"));
         }
