@@ -6,6 +6,7 @@ using Android.Graphics;
 using Android.Runtime;
 using Android.Text;
 using Android.Text.Style;
+using Android.Widget;
 using x_AndroidViews;
 using Xunit;
 
@@ -96,6 +97,22 @@ namespace syroNex.Tests
             var saved = clsSystem.DBManager.getState();
             Assert.Equal(("tech", ""), (saved.Username, saved.SelectedFleet));
             Assert.IsType<viewLogin>(phone.Front);
+        }
+
+        /// <summary>
+        /// ControlsManager.GetControls matches the exact type, so the login's dark grey for plain
+        /// TextViews leaves the EditTexts in their state colours.
+        /// </summary>
+        [Fact]
+        public void LoginColoursEachControlTypeByItsOwnRule()
+        {
+            var phone = fx.Phone;
+            run("wait viewLogin");
+            phone.Post(() =>
+            {
+                Assert.Equal(sColor.talnotec_black, (Color)phone.Front.FindViewById<EditText>(Resource.Id.Login_TxtUsername).CurrentTextColor);
+                Assert.Equal(sColor.talnotec_darkGrey, (Color)phone.Front.FindViewById<TextView>(Resource.Id.Login_TxtTag_username).CurrentTextColor);
+            });
         }
 
         [Fact]
