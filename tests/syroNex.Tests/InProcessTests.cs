@@ -101,17 +101,21 @@ namespace syroNex.Tests
 
         /// <summary>
         /// ControlsManager.GetControls matches the exact type, so the login's dark grey for plain
-        /// TextViews leaves the EditTexts in their state colours.
+        /// TextViews leaves the EditTexts in their state colours; fonts go by the controls' tags.
         /// </summary>
         [Fact]
-        public void LoginColoursEachControlTypeByItsOwnRule()
+        public void LoginStylesEachControlByItsTypeAndTag()
         {
             var phone = fx.Phone;
             run("wait viewLogin");
             phone.Post(() =>
             {
-                Assert.Equal(sColor.talnotec_black, (Color)phone.Front.FindViewById<EditText>(Resource.Id.Login_TxtUsername).CurrentTextColor);
-                Assert.Equal(sColor.talnotec_darkGrey, (Color)phone.Front.FindViewById<TextView>(Resource.Id.Login_TxtTag_username).CurrentTextColor);
+                var username = phone.Front.FindViewById<EditText>(Resource.Id.Login_TxtUsername);
+                var label = phone.Front.FindViewById<TextView>(Resource.Id.Login_TxtTag_username);
+                Assert.Equal(sColor.talnotec_black, (Color)username.CurrentTextColor);
+                Assert.Equal(sColor.talnotec_darkGrey, (Color)label.CurrentTextColor);
+                Assert.Same(sTypeface.FontRegular, username.Typeface);
+                Assert.Same(sTypeface.Light, label.Typeface);
             });
         }
 
