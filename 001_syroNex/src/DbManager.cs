@@ -34,7 +34,7 @@ namespace syroNex
 				myAppFolder.Create();
 			}
 
-			Stream dbStream = clsApplication.AppContext.Assets.Open("SCANNER_001.db");
+			using Stream dbStream = clsApplication.AppContext.Assets.Open("SCANNER_001.db");
 			byte[] buffer;
 
 			using (var ms = new MemoryStream())

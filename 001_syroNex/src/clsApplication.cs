@@ -71,7 +71,7 @@ namespace syroNex
 
             if (_dict == null)
             {
-                var _ = InitDict();
+                if (!InitDict()) return string.Empty;
             }
 
 

@@ -97,8 +97,8 @@ namespace syroNex
         {
             get
             {
-                //init only the last Application
-                if (_context != null)
+                // falls back to the latest Application when no context was set
+                if (_context == null)
                     _context = Android.App.Application.Context;
 
                 return _context;
@@ -489,9 +489,10 @@ namespace syroNex
                 });
             }
 
+            // Back or a touch outside cancels the dialog, which gives false like the cancel button.
             context.RunOnUiThread(new  Action(() =>
             {
-                userInputDialog.Show();
+                userInputDialog.Show().CancelEvent += (e, v) => should_wait = false;
             }));
 
             while (should_wait)
@@ -503,12 +504,13 @@ namespace syroNex
         }
 
         /// <summary>
-        /// Shows the message, waits about 0.5 s (10 delays of 50 ms), then disposes the builder on
-        /// the UI thread. The loop body runs once.
+        /// Shows the message, waits about 0.5 s (10 delays of 50 ms), then dismisses the shown
+        /// dialog on the UI thread. The loop body runs once.
         /// </summary>
         public static async void showBreifMessage(Activity context, string msg)
         {
             AlertDialog.Builder userInputDialog = new AlertDialog.Builder(context, Resource.Style.AppCompatAlertDialogStyle);
+            AlertDialog shownDialog = null;
             bool should_wait = true;
 
             userInputDialog.SetMessage(msg);
@@ -516,7 +518,7 @@ namespace syroNex
 
             context.RunOnUiThread(new  Action(() =>
             {
-                userInputDialog.Show();
+                shownDialog = userInputDialog.Show();
             }));
 
             while (should_wait)
@@ -524,7 +526,7 @@ namespace syroNex
                 await wait_result(0.5);
                 context.RunOnUiThread(new  Action(() =>
                 {
-                    userInputDialog.Dispose();
+                    shownDialog.Dismiss();
                 }));
 
                 should_wait = false;

@@ -387,8 +387,8 @@ namespace syroNex
     }
 
     /// <summary>
-    /// The family string given to the base span is not used for drawing, because UpdateDrawState
-    /// sets the typeface directly.
+    /// The family string given to the base span is not used, because UpdateDrawState and
+    /// UpdateMeasureState set the typeface directly.
     /// </summary>
     public class CustomTypefaceSpan : TypefaceSpan
     {
@@ -407,6 +407,11 @@ namespace syroNex
         {
             // A null font clears the paint's typeface, so the text draws in the default font.
             applyTypeFace(ds, _font);
+        }
+
+        public override void UpdateMeasureState(TextPaint paint)
+        {
+            applyTypeFace(paint, _font);
         }
     }
 

@@ -359,9 +359,8 @@ namespace syroNex
         /// </summary>
         private async void startLoginProcess()
         {
-            // The flag is cleared before the await, but validateControls runs only at the end. The
-            // inputs therefore stay disabled and the button hidden until the login call returns.
-            _flaggedContinueButtonPressed = false;
+            // The flag is cleared only once the login call returns, so the inputs stay disabled and
+            // the button hidden until then.
             _controlManager.ImageView(Resource.Id.Login_ImageLoader).StartAnimation(AnimationManager.Rotation);
 
             #region Login Success
@@ -372,6 +371,7 @@ namespace syroNex
             }
             #endregion
 
+            _flaggedContinueButtonPressed = false;
             if (!clsSystem.IsVersionSupported)
             {
                 TransitionManager.StartTransition(this, typeof(viewForceUpgrade), TransitionManager.eAnimation.slideLeft);

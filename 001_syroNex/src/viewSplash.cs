@@ -25,6 +25,7 @@ namespace syroNex
         TextView _txtConnecting;
         ImageView _progressBar;
         Animation _progressBarAnim;
+        Handler _handler;
         /// <summary>
         /// Static, so it keeps its value for the whole process. While false, denied permissions
         /// open viewPermissions instead of the system prompt.
@@ -122,8 +123,8 @@ namespace syroNex
             // first start the work is posted 3000 ms later; otherwise it runs with no delay.
             var timer = clsState.IsInitialized ? 0 : 3000;
 
-            var handler = new Handler();
-            handler.PostDelayed(async () =>
+            _handler = new Handler();
+            _handler.PostDelayed(async () =>
             {
                 if (clsSystem.GetConnectivityStatic(this) == clsEnums.eConnectivityType.none)
                 {
@@ -195,6 +196,15 @@ namespace syroNex
                 }
 
             }, timer);
+        }
+
+        /// <summary>
+        /// Drops a startup flow that has not run yet, so a pause and resume posts it only once.
+        /// </summary>
+        protected override void OnPause()
+        {
+            base.OnPause();
+            _handler?.RemoveCallbacksAndMessages(null);
         }
 
         private void InitGridManager()

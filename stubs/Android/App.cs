@@ -131,8 +131,27 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
+        readonly List<Action> posts = new List<Action>();
+
         /// <summary>Runs the action on the UI thread after delayMillis.</summary>
-        public bool PostDelayed(Action action, long delayMillis) { Phone.Current.Looper.Enqueue(action, delayMillis); return true; }
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            Action post = null;
+            post = () => { lock (posts) posts.Remove(post); action(); };
+            lock (posts) posts.Add(post);
+            Phone.Current.Looper.Enqueue(post, delayMillis);
+            return true;
+        }
+
+        /// <summary>With a null token, drops every post of this handler that has not run yet.</summary>
+        public void RemoveCallbacksAndMessages(Java.Lang.Object token)
+        {
+            lock (posts)
+            {
+                foreach (var post in posts) Phone.Current.Looper.Remove(post);
+                posts.Clear();
+            }
+        }
     }
 }
 
@@ -334,7 +353,9 @@ namespace Android.App
         public bool IsShowing => Phone.Current.Dialogs.Contains(this);
         public void Show() { if (!IsShowing) Phone.Current.Dialogs.Add(this); }
         public void Dismiss() => Phone.Current.Dialogs.Remove(this);
-        public void Cancel() => Dismiss();
+        /// <summary>Back: closes the dialog, then raises CancelEvent.</summary>
+        public void Cancel() { Dismiss(); CancelEvent?.Invoke(this, EventArgs.Empty); }
+        public event EventHandler CancelEvent;
     }
 
     public class AlertDialog : Dialog

@@ -52,6 +52,8 @@ namespace Android
             }
         }
 
+        public void Remove(Action action) { lock (queue) queue.RemoveAll(q => q.run == action); }
+
         /// <summary>Nothing queued (delayed posts included), nothing running, no async void operation pending.</summary>
         public bool Idle { get { lock (queue) return queue.Count == 0 && !busy && Volatile.Read(ref operations) <= 0; } }
 

@@ -167,7 +167,10 @@ namespace Android.Text.Style
         public abstract void UpdateDrawState(TextPaint tp);
     }
 
-    public abstract class MetricAffectingSpan : CharacterStyle { }
+    public abstract class MetricAffectingSpan : CharacterStyle
+    {
+        public abstract void UpdateMeasureState(TextPaint textPaint);
+    }
 
     public class AbsoluteSizeSpan : MetricAffectingSpan
     {
@@ -175,6 +178,7 @@ namespace Android.Text.Style
         public int Size { get; }
         public bool Dip { get; }
         public override void UpdateDrawState(TextPaint tp) => tp.TextSize = Size;
+        public override void UpdateMeasureState(TextPaint tp) => tp.TextSize = Size;
     }
 
     public class ForegroundColorSpan : CharacterStyle
@@ -196,6 +200,7 @@ namespace Android.Text.Style
         public TypefaceSpan(string family) { Family = family; }
         public string Family { get; }
         public override void UpdateDrawState(TextPaint tp) { }
+        public override void UpdateMeasureState(TextPaint tp) { }
     }
 }
 

@@ -71,7 +71,11 @@ namespace syroNex.Tests
                 case AbsoluteSizeSpan a: return $"size {a.Size} {(a.Dip ? "dip" : "px")}";
                 case ForegroundColorSpan f: return "color " + (Color)f.ForegroundColor;
                 case BackgroundColorSpan b: return "background " + (Color)b.BackgroundColor;
-                case CustomTypefaceSpan t: t.UpdateDrawState(paint); return "font " + paint.Typeface;
+                case CustomTypefaceSpan t:
+                    var measured = new TextPaint();
+                    t.UpdateDrawState(paint);
+                    t.UpdateMeasureState(measured);
+                    return "font " + paint.Typeface + (measured.Typeface == paint.Typeface ? "" : " measured in " + measured.Typeface);
                 default: return span.GetType().Name;
             }
         }

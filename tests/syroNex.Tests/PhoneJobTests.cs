@@ -95,6 +95,11 @@ namespace syroNex.Tests
             output = run(lab, "network off\nscreen\ndialog Quit\nscreen");
             Assert.Single(screens(output));
             Assert.Equal(0, lab.ExitCode);
+
+            // Back cancels the dialog as Quit does.
+            output = run(lab, "network off\nscreen\nback\nscreen");
+            Assert.Single(screens(output));
+            Assert.Equal(0, lab.ExitCode);
         }
 
         [Fact]
