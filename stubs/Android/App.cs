@@ -131,27 +131,11 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
-        readonly List<Action> posts = new List<Action>();
-
         /// <summary>Runs the action on the UI thread after delayMillis.</summary>
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Action post = null;
-            post = () => { lock (posts) posts.Remove(post); action(); };
-            lock (posts) posts.Add(post);
-            Phone.Current.Looper.Enqueue(post, delayMillis);
-            return true;
-        }
+        public bool PostDelayed(Action action, long delayMillis) { Phone.Current.Looper.Enqueue(action, delayMillis, this); return true; }
 
         /// <summary>With a null token, drops every post of this handler that has not run yet.</summary>
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token)
-        {
-            lock (posts)
-            {
-                foreach (var post in posts) Phone.Current.Looper.Remove(post);
-                posts.Clear();
-            }
-        }
+        public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Phone.Current.Looper.RemoveAll(this);
     }
 }
 

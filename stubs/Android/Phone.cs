@@ -25,7 +25,7 @@ namespace Android
     /// <summary>The UI thread: runs queued work in due order; counts outstanding async void operations.</summary>
     internal sealed class Looper : SynchronizationContext
     {
-        readonly List<(long due, Action run)> queue = new List<(long, Action)>();
+        readonly List<(long due, Action run, object owner)> queue = new List<(long, Action, object)>();
         readonly Stopwatch clock = Stopwatch.StartNew();
         readonly Action<Exception> crash;
         readonly Thread thread;
@@ -41,18 +41,19 @@ namespace Android
 
         public bool OnThread => Thread.CurrentThread == thread;
 
-        public void Enqueue(Action action, long delayMillis = 0)
+        public void Enqueue(Action action, long delayMillis = 0, object owner = null)
         {
             lock (queue)
             {
                 long due = clock.ElapsedMilliseconds + Math.Max(0, delayMillis);
                 int at = queue.FindIndex(q => q.due > due);
-                queue.Insert(at < 0 ? queue.Count : at, (due, action));
+                queue.Insert(at < 0 ? queue.Count : at, (due, action, owner));
                 Monitor.PulseAll(queue);
             }
         }
 
-        public void Remove(Action action) { lock (queue) queue.RemoveAll(q => q.run == action); }
+        /// <summary>Drops the queued work that was enqueued for this owner and has not run yet.</summary>
+        public void RemoveAll(object owner) { lock (queue) queue.RemoveAll(q => q.owner == owner); }
 
         /// <summary>Nothing queued (delayed posts included), nothing running, no async void operation pending.</summary>
         public bool Idle { get { lock (queue) return queue.Count == 0 && !busy && Volatile.Read(ref operations) <= 0; } }
