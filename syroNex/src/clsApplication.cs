@@ -122,7 +122,7 @@ namespace syroNex
                 clsSystem.DBManager = new DbManager();
                 updateStateFromDb();
   
-                var _ = InitDict();
+                InitDict();
 
                 clsAppCrashLogger.InitAppCrashLogger(DB_FOLDER);
 

@@ -142,7 +142,7 @@ namespace syroNex
             set
             {
                 _layoutGrid = value;
-                SaveAsync(_layoutGrid, KEY_LAYOUT_GRID);
+                Save(_layoutGrid, KEY_LAYOUT_GRID);
             }
 
         }
@@ -151,7 +151,7 @@ namespace syroNex
 
         public static bool UserCommandsAuthorizationEnabled { get; set; } = false;
 
-        public static string SelectedUnittId { get; set; } = string.Empty;
+        public static string SelectedUnitId { get; set; } = string.Empty;
 
         public static int FleetId { get; set;  } = -1;
 
@@ -181,7 +181,7 @@ namespace syroNex
 
                 _selectedItemName = value;
 
-                SaveAsync(_selectedItemName, KEY_SELECTED_ITEM_NAME);
+                Save(_selectedItemName, KEY_SELECTED_ITEM_NAME);
             }
         }
 
@@ -226,7 +226,7 @@ namespace syroNex
             {
 
                 _selectedObjectId = value;
-                SaveAsync(_selectedObjectId, KEY_SELECTED_OBJECT_ID);
+                Save(_selectedObjectId, KEY_SELECTED_OBJECT_ID);
 
             }
         }
@@ -239,25 +239,23 @@ namespace syroNex
 
         /// <summary>
         /// A missing key comes back as an empty string, which deserializes to null and so yields
-        /// defaultVal. Any parse error also yields defaultVal. defaultVal must be a T, because it
-        /// is cast on return.
+        /// defaultVal. Any parse error also yields defaultVal.
         /// </summary>
-        public static async Task<T> Load<T>(string key, object defaultVal)
+        public static async Task<T> Load<T>(string key, T defaultVal)
         {
             try
             {
-                var appString = await clsApplication.getValueForKey(key);
-                var json = appString;
-                var list = JsonConvert.DeserializeObject<T>(json);
+                var json = await clsApplication.getValueForKey(key);
+                var value = JsonConvert.DeserializeObject<T>(json);
 
-                if (list == null)
-                    return (T)defaultVal;
+                if (value == null)
+                    return defaultVal;
 
-                return list;
+                return value;
             }
             catch
             {
-                return (T)defaultVal;
+                return defaultVal;
             }
         }
 
@@ -276,7 +274,7 @@ namespace syroNex
         /// Runs on the caller's thread. A failed write is swallowed, so the value in memory and the
         /// stored value can differ.
         /// </summary>
-        public static void SaveAsync(object obj, string key)
+        public static void Save(object obj, string key)
         {
 
             var json = JsonConvert.SerializeObject(obj);
@@ -295,7 +293,7 @@ namespace syroNex
         /// <summary>
         /// Returns synchronously, using the same lazy load as State.
         /// </summary>
-        public static clsUserState GetStateAsync()
+        public static clsUserState GetState()
         {
 
 
@@ -363,7 +361,7 @@ namespace syroNex
 
 
 
-            if (deletePassword == true)
+            if (deletePassword)
             {
 
                 State.Password = string.Empty;
@@ -376,11 +374,11 @@ namespace syroNex
             clsSystem.SelectedObjectType = "u";
             clsSystem.SelectedObjectId = "-1";
             clsSystem.SelectedItemName = string.Empty;
-            SelectedUnittId = string.Empty;
+            SelectedUnitId = string.Empty;
             CurrentMainPage = clsEnums.eCurrentMainPage.live;
 
             // The cleared state is written before navigating away from the current screen.
-            await DBManager.updateState(GetStateAsync());
+            await DBManager.updateState(GetState());
 
 
 
@@ -450,8 +448,7 @@ namespace syroNex
         {
 
             //go to connection settings
-            var t = new Intent(Android.Provider.Settings.ActionWirelessSettings);
-            context.StartActivity(t);
+            context.StartActivity(new Intent(Android.Provider.Settings.ActionWirelessSettings));
         }
 
 
@@ -459,7 +456,7 @@ namespace syroNex
         /// Polls every 50 ms until a button is pressed. Cancel is the neutral button and returns
         /// false; done is the negative button and returns true.
         /// </summary>
-        public static async Task<bool> showDialogWithMessageAsync(Activity context, string msg, string cancelCaption, string doneCatption)
+        public static async Task<bool> showDialogWithMessageAsync(Activity context, string msg, string cancelCaption, string doneCaption)
         {
             AlertDialog.Builder userInputDialog = new AlertDialog.Builder(context, Resource.Style.AppCompatAlertDialogStyle);
             bool result = false;
@@ -479,9 +476,9 @@ namespace syroNex
 
             // With an empty done caption only the cancel button is shown, so the result can only
             // be false.
-            if (doneCatption != String.Empty)
+            if (doneCaption != String.Empty)
             {
-                userInputDialog.SetNegativeButton(doneCatption, (e, v) =>
+                userInputDialog.SetNegativeButton(doneCaption, (e, v) =>
                 {
                     result = true;
                     userInputDialog.Dispose();
@@ -490,10 +487,10 @@ namespace syroNex
             }
 
             // Back or a touch outside cancels the dialog, which gives false like the cancel button.
-            context.RunOnUiThread(new  Action(() =>
+            context.RunOnUiThread(() =>
             {
                 userInputDialog.Show().CancelEvent += (e, v) => should_wait = false;
-            }));
+            });
 
             while (should_wait)
             {
@@ -507,7 +504,7 @@ namespace syroNex
         /// Shows the message, waits about 0.5 s (10 delays of 50 ms), then dismisses the shown
         /// dialog on the UI thread. The loop body runs once.
         /// </summary>
-        public static async void showBreifMessage(Activity context, string msg)
+        public static async void showBriefMessage(Activity context, string msg)
         {
             AlertDialog.Builder userInputDialog = new AlertDialog.Builder(context, Resource.Style.AppCompatAlertDialogStyle);
             AlertDialog shownDialog = null;
@@ -516,18 +513,18 @@ namespace syroNex
             userInputDialog.SetMessage(msg);
 
 
-            context.RunOnUiThread(new  Action(() =>
+            context.RunOnUiThread(() =>
             {
                 shownDialog = userInputDialog.Show();
-            }));
+            });
 
             while (should_wait)
             {
                 await wait_result(0.5);
-                context.RunOnUiThread(new  Action(() =>
+                context.RunOnUiThread(() =>
                 {
                     shownDialog.Dismiss();
-                }));
+                });
 
                 should_wait = false;
             }
@@ -538,8 +535,7 @@ namespace syroNex
         /// </summary>
         public static string GetDate(string actionDescription)
         {
-            var id = DateTime.Now;
-            var date = id.ToString("HH:mm:ss.fff");
+            var date = DateTime.Now.ToString("HH:mm:ss.fff");
 
             return actionDescription + ": " + date + ", ";
 

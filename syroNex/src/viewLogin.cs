@@ -42,7 +42,7 @@ namespace syroNex
         /// </summary>
         public static async Task<bool> Login(Activity activity)
         {
-            var currentState = clsSystem.GetStateAsync();
+            var currentState = clsSystem.GetState();
 
             clsUserState state = new clsUserState(currentState.Username, currentState.Password, currentState.Host, currentState.Organization, currentState.Language, currentState.ShouldAutoLogin, true, currentState.SelectedFleet);
             bool result = await webAPIManager.AttemptLogin();
@@ -157,8 +157,8 @@ namespace syroNex
             // ISO3Language is three letters, and Remove(2) keeps the first two, so "heb" becomes
             // "he". A code shorter than two characters makes Remove throw. For Hebrew, the
             // save-password label starts at column 4.845 instead of 2.
-            var format = Java.Util.Locale.Default.ISO3Language.Remove(2).ToLower();
-            var offset = format == "he" ? 4.845 : 2.0;
+            var language = Java.Util.Locale.Default.ISO3Language.Remove(2).ToLower();
+            var offset = language == "he" ? 4.845 : 2.0;
             _controlManager.Add(offset, 8.4, 7, 0.5, ControlsManager.eLayoutOptions.leftAlligned, FindViewById(Resource.Id.Login_TxtSavePass), "semiBold");
 
             _controlManager.Add(6, 10.4, 2, 1, ControlsManager.eLayoutOptions.leftAlligned_VerticalCenter, FindViewById(Resource.Id.Login_TxtSwitch), "light");
@@ -399,8 +399,7 @@ namespace syroNex
             {
                 click_forgotPassword(null, null);
             });
-            Dialog d = alert.Create();
-            d.Show();
+            alert.Create().Show();
         }
 
         #endregion
@@ -409,13 +408,11 @@ namespace syroNex
 
         private void click_forgotPassword(object sender, EventArgs e)
         {
-            var format = Java.Util.Locale.Default.ISO3Language.Remove(2);
-            string uriText;
-            uriText = LOGIN_BASE_URL_PRODUCTION;
+            var language = Java.Util.Locale.Default.ISO3Language.Remove(2);
             // The reset URL is the production base, then the two-letter language, then the reset
             // path. For example, "eng" puts "en" between them.
-            var baseUrl = uriText + format + PASSWORD_RESET_URI;
-            Android.Net.Uri uri = Android.Net.Uri.Parse(baseUrl);
+            var resetUrl = LOGIN_BASE_URL_PRODUCTION + language + PASSWORD_RESET_URI;
+            Android.Net.Uri uri = Android.Net.Uri.Parse(resetUrl);
             Intent intent = new Intent(Intent.ActionView, uri);
             StartActivity(intent);
         }

@@ -104,9 +104,8 @@ namespace syroNex
             _txtConnecting = FindViewById<TextView>(Resource.Id.viewSplash_txtConnecting);
             _txtConnecting.SetTypeface(tf_light, TypefaceStyle.Normal);
 
-            var progressImage = FindViewById<ImageView>(Resource.Id.viewSplash_progressImage);
             _progressBarAnim = AnimationUtils.LoadAnimation(this, Resource.Animation.rotate_anim);
-            _progressBar = progressImage;
+            _progressBar = FindViewById<ImageView>(Resource.Id.viewSplash_progressImage);
 
             clsSystem.CurrentMainPage = clsEnums.eCurrentMainPage.live;
         }
@@ -118,7 +117,7 @@ namespace syroNex
             var permissionsGot = await getPermissionIfRequired(this);
             if (!permissionsGot) { return; }
             validateControls();
-            var clsState = clsSystem.GetStateAsync();
+            var clsState = clsSystem.GetState();
             // InitGridManager reads the root view's size, which is 0 until layout has run. On
             // first start the work is posted 3000 ms later; otherwise it runs with no delay.
             var timer = clsState.IsInitialized ? 0 : 3000;
@@ -128,10 +127,10 @@ namespace syroNex
             {
                 if (clsSystem.GetConnectivityStatic(this) == clsEnums.eConnectivityType.none)
                 {
-                    var @do = await clsSystem.showDialogWithMessageAsync(this, "We have encounterd a problem while attempting to connect to the cloud, please make sure you are connected to the internet and try again later.", "Quit", "Network Settings");
+                    var openSettings = await clsSystem.showDialogWithMessageAsync(this, "We have encounterd a problem while attempting to connect to the cloud, please make sure you are connected to the internet and try again later.", "Quit", "Network Settings");
                     // A false result from the dialog ends the process. Otherwise network settings
                     // open and the flow below continues.
-                    if (!@do)
+                    if (!openSettings)
                     {
                         RunOnUiThread(() =>
                         {
@@ -143,7 +142,7 @@ namespace syroNex
                     clsSystem.goToConnectionSettings(this);
                 }
 
-                var clsState1 = clsSystem.GetStateAsync();
+                var clsState1 = clsSystem.GetState();
 
                 if (!clsSystem.State.IsInitialized)
                 {
@@ -209,12 +208,12 @@ namespace syroNex
 
         private void InitGridManager()
         {
-            var root = (RelativeLayout)FindViewById(Resource.Id.viewSplash_root);
+            var root = FindViewById(Resource.Id.viewSplash_root);
             // A 12 by 12 grid over the root view's pixel size. All grid positions on the other
             // screens use this grid.
             clsSystem.LayoutGrid = new GridManager(12, 12, root.Width, root.Height);
-            clsSystem.DBManager.setKVPair("ScreenWidth", root.Width.ToString());
-            clsSystem.DBManager.setKVPair("ScreenHeight", root.Height.ToString());
+            clsSystem.DBManager.setKVPair(clsSystem.KEY_SCREEN_WIDTH, root.Width.ToString());
+            clsSystem.DBManager.setKVPair(clsSystem.KEY_SCREEN_HEIGHT, root.Height.ToString());
         }
 
         private void validateControls()
