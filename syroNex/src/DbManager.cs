@@ -22,7 +22,7 @@ namespace syroNex
 			_dbPath = Path.Combine(_dbPath, _DB_FILE_NAME);
 
             // Runs before any query so the bundled database is in place on first start.
-            CheckTableExist();
+            EnsureDbFileExists();
         }
 
 		#region DbHelpers 
@@ -57,10 +57,10 @@ namespace syroNex
 		/// <summary>
 		/// Ensures the DB file exists, copying the bundled one if it is missing
 		/// </summary>
-		private bool CheckTableExist()
+		private bool EnsureDbFileExists()
         {
             // Returns false when the path is empty or when copying the bundled file throws.
-            bool tableFlag = true;
+            bool dbFileReady = true;
 
 			//File exists??
 			if (!string.IsNullOrEmpty(_dbPath))
@@ -83,15 +83,15 @@ namespace syroNex
 					}
 					catch (Exception ex)
 					{
-						tableFlag = false;
+						dbFileReady = false;
 					}
 				}
 			}
 			else
 			{
-				tableFlag = false;
+				dbFileReady = false;
 			}
-            return tableFlag;
+            return dbFileReady;
         }
 
 		private async void createTables()
@@ -126,12 +126,10 @@ namespace syroNex
 			{
 				var dbCon = new x_commonDatabaseLayerAndroidSQLite.dbSQLiteAsync(_dbPath);
 
-				var someObject = dbCon.GetDataTable(new TableMapping(typeof(clsTableState)), query);
+				var rows = dbCon.GetDataTable(new TableMapping(typeof(clsTableState)), query);
 
-				clsTableState stateTable = new clsTableState();
-				if (someObject != null && someObject.Count > 0 && someObject[0] is clsTableState)
+				if (rows != null && rows.Count > 0 && rows[0] is clsTableState stateTable)
 				{
-					stateTable = (clsTableState)someObject[0];
 					retVal = new x_AndroidViews.clsUserState(stateTable.Username,
 						stateTable.Password,
 						stateTable.HostProvider,
@@ -161,14 +159,12 @@ namespace syroNex
 			{
 				var dbCon = new x_commonDatabaseLayerAndroidSQLite.dbSQLiteAsync(_dbPath);
 
-				var someObject = dbCon.GetDataTable(new TableMapping(typeof(clsTableKeyValueDictionary)), query);
+				var rows = dbCon.GetDataTable(new TableMapping(typeof(clsTableKeyValueDictionary)), query);
 
-				clsTableKeyValueDictionary kvTable = new clsTableKeyValueDictionary();
-
-				foreach(clsTableKeyValueDictionary table in someObject)
+				foreach(clsTableKeyValueDictionary row in rows)
 				{
 					// Property is the primary key, so each key shows up at most once here.
-					outputDict[table.Property] = table.Value;
+					outputDict[row.Property] = row.Value;
 				}
 			}
 			catch (Exception ex)
@@ -187,10 +183,10 @@ namespace syroNex
 			{
 				var dbCon = new x_commonDatabaseLayerAndroidSQLite.dbSQLiteAsync(_dbPath);
 
-				var someObject = dbCon.GetDataTable(new TableMapping(typeof(clsTableKeyValueDictionary)), query, new object[] { propertyKey });
+				var rows = dbCon.GetDataTable(new TableMapping(typeof(clsTableKeyValueDictionary)), query, new object[] { propertyKey });
 
 				//If table does not contain this property, insert
-				if ((null != someObject) && (someObject.Count == 0))
+				if ((null != rows) && (rows.Count == 0))
 				{
 					return dbCon.Insert(kvPair, typeof(clsTableKeyValueDictionary));
 				}
@@ -233,25 +229,25 @@ namespace syroNex
 		public async Task<bool> updateState(x_AndroidViews.clsUserState state)
 		{
 			// Booleans are stored as the text "1" or "0".
-			string ssa;
-			if (state.ShouldAutoLogin) { ssa = "1"; }
+			string shouldAutoLogin;
+			if (state.ShouldAutoLogin) { shouldAutoLogin = "1"; }
 			else {
-				ssa = "0";
+				shouldAutoLogin = "0";
 				// This clears Password on the caller's own object, not only in the saved row.
 				state.Password = string.Empty;
 			}
 
-			string iil;
-			if (state.IsInitialized) { iil = "1"; } else { iil = "0"; }
+			string isInitialized;
+			if (state.IsInitialized) { isInitialized = "1"; } else { isInitialized = "0"; }
 			try
 			{
 				// The password column is always written as an empty string, so no password is kept
 				// in the database. The seven ? placeholders bind in order to Username, Host,
-				// Organization, Language, ssa, iil and SelectedFleet below.
+				// Organization, Language, shouldAutoLogin, isInitialized and SelectedFleet below.
 				string query = "insert or replace into clsTableState(ID, Username, Password, HostProvider, Organization, Language, ShouldAutoLogin, IsInitialized, SelectedFleet) values(1, ?, '', ?, ?, ?, ?, ?, ?);";
 				var db = new SQLiteAsyncConnection(_dbPath, true);
 
-				var result = await db.ExecuteAsync(query, state.Username, state.Host, state.Organization, state.Language, ssa, iil, state.SelectedFleet);
+				var result = await db.ExecuteAsync(query, state.Username, state.Host, state.Organization, state.Language, shouldAutoLogin, isInitialized, state.SelectedFleet);
 
 				if (result != 0)
 				{
