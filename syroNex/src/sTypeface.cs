@@ -316,17 +316,17 @@ namespace syroNex
         /// The size flag true makes the size density-independent. The float is truncated, so 14.9
         /// becomes 14. An empty str gives spans of length zero.
         /// </summary>
-        public static Java.Lang.ICharSequence getColoredCharSequance(string str, float pxSize, Android.Graphics.Color color, Android.Graphics.Typeface font)
+        public static Java.Lang.ICharSequence getColoredCharSequence(string str, float pxSize, Android.Graphics.Color color, Android.Graphics.Typeface font)
         {
-            SpannableString spannableJourney = new SpannableString(str);
+            SpannableString spannable = new SpannableString(str);
 
-            spannableJourney.SetSpan(new AbsoluteSizeSpan((int)pxSize, true), 0, str.Length, SpanTypes.InclusiveInclusive);
-            spannableJourney.SetSpan(new ForegroundColorSpan(color), 0, str.Length, SpanTypes.InclusiveInclusive);
+            spannable.SetSpan(new AbsoluteSizeSpan((int)pxSize, true), 0, str.Length, SpanTypes.InclusiveInclusive);
+            spannable.SetSpan(new ForegroundColorSpan(color), 0, str.Length, SpanTypes.InclusiveInclusive);
             // The font span is exclusive at the start, so text inserted before the first character
             // does not take the font, while size and colour are inclusive at both ends.
-            spannableJourney.SetSpan(new CustomTypefaceSpan(font), 0, str.Length, SpanTypes.ExclusiveInclusive);
+            spannable.SetSpan(new CustomTypefaceSpan(font), 0, str.Length, SpanTypes.ExclusiveInclusive);
 
-            return TextUtils.ConcatFormatted(spannableJourney);
+            return TextUtils.ConcatFormatted(spannable);
         }
 
         /// <summary>
@@ -335,52 +335,52 @@ namespace syroNex
         /// </summary>
         public static Java.Lang.ICharSequence getHighlightedSubString(string str, string subString)
         {
-            SpannableString spannableJourney = new SpannableString(str);
+            SpannableString spannable = new SpannableString(str);
             var index = str.ToLower().IndexOf(subString);
             if (index != -1)
-                spannableJourney.SetSpan(new BackgroundColorSpan(Android.Graphics.Color.Yellow), index, index + subString.Length, SpanTypes.ExclusiveInclusive);
+                spannable.SetSpan(new BackgroundColorSpan(Android.Graphics.Color.Yellow), index, index + subString.Length, SpanTypes.ExclusiveInclusive);
 
 
-            return TextUtils.ConcatFormatted(spannableJourney);
+            return TextUtils.ConcatFormatted(spannable);
         }
 
         /// <summary>
         /// Sizes here are plain pixels (dip false). The separator takes the first string's size.
         /// </summary>
-        public static Java.Lang.ICharSequence getConcatStringsWithSize(string firstString, int firstStringDpSize, string secondString, int secondStringSize, string seperator)
+        public static Java.Lang.ICharSequence getConcatStringsWithSize(string firstString, int firstStringSize, string secondString, int secondStringSize, string separator)
         {
             SpannableString spannableFirst = new SpannableString(firstString);
 
-            spannableFirst.SetSpan(new AbsoluteSizeSpan(firstStringDpSize, false), 0, firstString.Length, SpanTypes.InclusiveInclusive);
+            spannableFirst.SetSpan(new AbsoluteSizeSpan(firstStringSize, false), 0, firstString.Length, SpanTypes.InclusiveInclusive);
             
-            SpannableString spannableSeperator = new SpannableString(seperator);
+            SpannableString spannableSeparator = new SpannableString(separator);
 
-            spannableSeperator.SetSpan(new AbsoluteSizeSpan(firstStringDpSize, false), 0, seperator.Length, SpanTypes.InclusiveInclusive);
+            spannableSeparator.SetSpan(new AbsoluteSizeSpan(firstStringSize, false), 0, separator.Length, SpanTypes.InclusiveInclusive);
 
             SpannableString spannableSecond = new SpannableString(secondString);
             spannableSecond.SetSpan(new AbsoluteSizeSpan(secondStringSize, false), 0, secondString.Length, SpanTypes.InclusiveInclusive);
 
-            return TextUtils.ConcatFormatted(spannableFirst, spannableSeperator, spannableSecond);
+            return TextUtils.ConcatFormatted(spannableFirst, spannableSeparator, spannableSecond);
         }
 
         /// <summary>
         /// Sizes here are density-independent (dip true). The separator gets the first size but no
         /// font, so it draws in the view's own typeface.
         /// </summary>
-        public static Java.Lang.ICharSequence getConcatStringsWithSize(string firstString, int firstStringDpSize, string secondString, int secondStringSize, string seperator, Android.Graphics.Typeface firstStringFont, Android.Graphics.Typeface secondStringFont)
+        public static Java.Lang.ICharSequence getConcatStringsWithSize(string firstString, int firstStringSize, string secondString, int secondStringSize, string separator, Android.Graphics.Typeface firstStringFont, Android.Graphics.Typeface secondStringFont)
         {
             SpannableString spannableFirst = new SpannableString(firstString);
-            spannableFirst.SetSpan(new AbsoluteSizeSpan(firstStringDpSize, true), 0, firstString.Length, SpanTypes.InclusiveInclusive);
+            spannableFirst.SetSpan(new AbsoluteSizeSpan(firstStringSize, true), 0, firstString.Length, SpanTypes.InclusiveInclusive);
             spannableFirst.SetSpan(new CustomTypefaceSpan(firstStringFont), 0, firstString.Length, SpanTypes.ExclusiveInclusive);
 
-            SpannableString spannableSeperator = new SpannableString(seperator);
-            spannableSeperator.SetSpan(new AbsoluteSizeSpan(firstStringDpSize, true), 0, seperator.Length, SpanTypes.InclusiveInclusive);
+            SpannableString spannableSeparator = new SpannableString(separator);
+            spannableSeparator.SetSpan(new AbsoluteSizeSpan(firstStringSize, true), 0, separator.Length, SpanTypes.InclusiveInclusive);
 
             SpannableString spannableSecond = new SpannableString(secondString);
             spannableSecond.SetSpan(new AbsoluteSizeSpan(secondStringSize, true), 0, secondString.Length, SpanTypes.InclusiveInclusive);
             spannableSecond.SetSpan(new CustomTypefaceSpan(secondStringFont), 0, secondString.Length, SpanTypes.ExclusiveInclusive);
 
-            return TextUtils.ConcatFormatted(spannableFirst, spannableSeperator, spannableSecond);
+            return TextUtils.ConcatFormatted(spannableFirst, spannableSeparator, spannableSecond);
         }
 
 

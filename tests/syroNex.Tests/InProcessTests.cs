@@ -13,8 +13,9 @@ using Xunit;
 namespace syroNex.Tests
 {
     /// <summary>
-    /// Jobs 17-20 and the login's restore of the saved selection, called in this process on one
-    /// stand-in phone (the app keeps static state) against the stand-in server.
+    /// Logout, DbManager's rules, styled text, the crash log and the login's restore of the saved
+    /// selection, called in this process on one stand-in phone (the app keeps static state)
+    /// against the stand-in server.
     /// </summary>
     public class InProcessTests : IClassFixture<InProcessTests.Fixture>
     {
@@ -152,7 +153,7 @@ namespace syroNex.Tests
         {
             var bold = sTypeface.FontBold;
             var light = sTypeface.Light;
-            assertSpans(sTypeface.getColoredCharSequance("Fleet", 14.9f, Color.White, bold), "Fleet",
+            assertSpans(sTypeface.getColoredCharSequence("Fleet", 14.9f, Color.White, bold), "Fleet",
                 "size 14 dip 0-5", "color #FFFFFFFF 0-5", "font font_bold.ttf 0-5");
             assertSpans(sTypeface.getHighlightedSubString("My Fleet, fleet", "fleet"), "My Fleet, fleet", "background #FFFFFF00 3-8");
             assertSpans(sTypeface.getHighlightedSubString("My Fleet", "truck"), "My Fleet");
