@@ -91,8 +91,8 @@ namespace syroNex
         public async Task<bool> configure()
         {
             setLabel("Adding sparta to ZON..");
-            var realTimeOnNow = await webAPIManager.Configure("add_zon_unit");
-            if (!realTimeOnNow)
+            var addResponse = await webAPIManager.Configure("add_zon_unit");
+            if (!addResponse)
             {
                 return false;
             }
@@ -206,12 +206,11 @@ namespace syroNex
 
         private void setStatusBarColor()
         {
-            Android.Graphics.Color color = sColor.talnotec_darkGreen;
             // SetStatusBarColor exists from API 21 and needs the system-bar background flag.
             if (Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Lollipop)
             {
                 Window.AddFlags(WindowManagerFlags.DrawsSystemBarBackgrounds);
-                Window.SetStatusBarColor(color);
+                Window.SetStatusBarColor(sColor.talnotec_darkGreen);
             }
         }
 

@@ -36,8 +36,6 @@ namespace syroNex
             setFontsAndColors();
             registerControlToEvents();
 
-            transferSparta transfertSparta = clsSystem.TransferSparta;
-
             setLevel();
 
 
@@ -55,7 +53,7 @@ namespace syroNex
         {
             // SetStatusBarColor exists only from API 21. Older devices keep the default status
             // bar.
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.AddFlags(Android.Views.WindowManagerFlags.DrawsSystemBarBackgrounds);
                 Window.SetStatusBarColor(sColor.talnotec_darkGreen);

@@ -36,7 +36,7 @@ namespace syroNex
 
             // Only the exact string "true" selects unit mode. A missing extra or any other value
             // means battery mode.
-            _isSparta = Intent.GetStringExtra("isSparta") == "true" ? true : false;
+            _isSparta = Intent.GetStringExtra("isSparta") == "true";
             // Must follow the _isSparta assignment, which it reads. The TextChanged handler is
             // already attached, so setting the text also writes the same value back to
             // TransferSparta.
@@ -63,7 +63,7 @@ namespace syroNex
 
         private void setStatusBarColor()
         {
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 Window.AddFlags(Android.Views.WindowManagerFlags.DrawsSystemBarBackgrounds);
                 Window.SetStatusBarColor(sColor.talnotec_darkGreen);
@@ -100,9 +100,7 @@ namespace syroNex
 
         private void setTextResult()
         {
-            var temp =  _isSparta ? clsSystem.TransferSparta.SparatId : clsSystem.TransferSparta.BatteryId;
-
-            _controlManager.EditText(Resource.Id.viewScanResult_result).Text = temp;
+            _controlManager.EditText(Resource.Id.viewScanResult_result).Text = _isSparta ? clsSystem.TransferSparta.SparatId : clsSystem.TransferSparta.BatteryId;
         }
 
         private void EditTextSetAttributes()
@@ -192,15 +190,15 @@ namespace syroNex
         /// </summary>
         private void ViewScanResult_TextChanged(object sender, Android.Text.TextChangedEventArgs e)
         {
-            var temp = _controlManager.EditText(Resource.Id.viewScanResult_result).Text;
+            var text = _controlManager.EditText(Resource.Id.viewScanResult_result).Text;
 
             if (_isSparta)
             {
-                clsSystem.TransferSparta.SparatId = temp;
+                clsSystem.TransferSparta.SparatId = text;
             }
             else
             {
-                clsSystem.TransferSparta.BatteryId = temp;
+                clsSystem.TransferSparta.BatteryId = text;
             }
         }
     }

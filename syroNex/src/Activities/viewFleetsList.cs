@@ -41,7 +41,7 @@ namespace syroNex.Activities
             // The adapter and fleetClicked each build their own key list from the same dictionary,
             // which is not changed after this point. That keeps a row position matching the same
             // fleet name in both lists.
-            listView.Adapter = new HomeScreenAdapter(this, _fleetDictionary.Keys.OfType<string>().ToList());
+            listView.Adapter = new HomeScreenAdapter(this, _fleetDictionary.Keys.ToList());
             listView.ItemClick += fleetClicked;
 
             addControls();
@@ -60,9 +60,9 @@ namespace syroNex.Activities
         void fleetClicked(object sender, AdapterView.ItemClickEventArgs args)
         {
             // Keys are unique, so the looked-up Id belongs to exactly the fleet that was tapped.
-            var val = _fleetDictionary.Keys.OfType<string>().ToList()[args.Position];
-            clsSystem.FleetName = val;
-            clsSystem.FleetId = _fleetDictionary[val];
+            var fleetName = _fleetDictionary.Keys.ToList()[args.Position];
+            clsSystem.FleetName = fleetName;
+            clsSystem.FleetId = _fleetDictionary[fleetName];
 
             FindViewById(Resource.Id.imgvWaitingTilGroups).Visibility = ViewStates.Visible;
             _controlsManager.ImageView(Resource.Id.imgvWaitingTilGroups).StartAnimation(AnimationManager.Rotation);

@@ -43,7 +43,7 @@ namespace syroNex.Activities
 
             listView = FindViewById<ListView>(Resource.Id.listView);
 
-            listView.Adapter = new HomeScreenAdapter(this, _groupDictionary.Keys.OfType<string>().ToList());
+            listView.Adapter = new HomeScreenAdapter(this, _groupDictionary.Keys.ToList());
             listView.ItemClick += groupClicked;
 
             addControls();
@@ -53,9 +53,9 @@ namespace syroNex.Activities
         {
             // Key order matches the adapter's list because both come from the same dictionary,
             // which is unchanged after loading.
-            var val = _groupDictionary.Keys.OfType<string>().ToList()[args.Position];
-            clsSystem.GroupId = _groupDictionary[val];
-            clsSystem.GroupName = val;
+            var groupName = _groupDictionary.Keys.ToList()[args.Position];
+            clsSystem.GroupId = _groupDictionary[groupName];
+            clsSystem.GroupName = groupName;
             TransitionManager.StartTransition(this, typeof(viewScanSparta), TransitionManager.eAnimation.slideLeft);
         }
 
