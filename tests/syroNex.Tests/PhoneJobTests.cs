@@ -58,7 +58,7 @@ namespace syroNex.Tests
         #endregion
 
         [Fact]
-        public void Job01_StartSetsUpStorageAndLaysTheLoginOutOnTheScreensGrid()
+        public void StartSetsUpStorageAndLaysTheLoginOutOnTheScreensGrid()
         {
             using var lab = new PhoneLab();
             var login = screens(run(lab, Boot + "screen", "--size 720x1280")).Single();
@@ -72,7 +72,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job02_StoragePermissionIsExplainedThenAskedAndADenialLeavesTheSplashWaiting()
+        public void StoragePermissionIsExplainedThenAskedAndADenialLeavesTheSplashWaiting()
         {
             using var lab = new PhoneLab();
             var shown = screens(run(lab, "screen\ntap BtnGotIt\nscreen\ndeny\nscreen"));
@@ -85,7 +85,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job03_WithoutNetworkTheSplashOffersSettingsOrQuit()
+        public void WithoutNetworkTheSplashOffersSettingsOrQuit()
         {
             using var lab = new PhoneLab();
             var output = run(lab, "tap BtnGotIt\nnetwork off\nallow\nscreen\ndialog Network Settings\nwait viewLogin");
@@ -103,7 +103,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job04_ContinueNeedsBothFieldsAndEnterLogsInAndSavesTheState()
+        public void ContinueNeedsBothFieldsAndEnterLogsInAndSavesTheState()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -117,7 +117,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job05_AWrongLoginTurnsToWrongInputModeUntilTheUserTypesAgain()
+        public void AWrongLoginTurnsToWrongInputModeUntilTheUserTypesAgain()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -132,7 +132,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job06_AnExpiredPasswordAlertsAndRecoverOrTheLinkOpensTheResetPage()
+        public void AnExpiredPasswordAlertsAndRecoverOrTheLinkOpensTheResetPage()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -144,7 +144,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job07_AnUnsupportedVersionOffersTheStorePageOrEndsTheApp()
+        public void AnUnsupportedVersionOffersTheStorePageOrEndsTheApp()
         {
             using var lab = new PhoneLab();
             lab.StartServer(data => data.Replace("\"LowestSupportedVersion\": \"1.00\"", "\"LowestSupportedVersion\": \"9.00\""));
@@ -157,7 +157,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job08_BackOnLoginAsksBeforeQuitting()
+        public void BackOnLoginAsksBeforeQuitting()
         {
             using var lab = new PhoneLab();
             var shown = screens(run(lab, Boot + "back\nscreen\ndialog Continue\nscreen\nback\ndialog Quit\nscreen"));
@@ -168,7 +168,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job09_ALaunchWithAutoLoginLogsInFromTheSplashOrOpensLoginInWrongInputMode()
+        public void ALaunchWithAutoLoginLogsInFromTheSplashOrOpensLoginInWrongInputMode()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -181,7 +181,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job10_FleetsListsTheUsersFleetsAndBackReturnsToLogin()
+        public void FleetsListsTheUsersFleetsAndBackReturnsToLogin()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -193,7 +193,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job11_GroupsListsTheFleetsGroupsAndOpensTheUnitScanForOne()
+        public void GroupsListsTheFleetsGroupsAndOpensTheUnitScanForOne()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -206,7 +206,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job12_TheUnitsCodeOpensTheReviewAndACancelStays()
+        public void TheUnitsCodeOpensTheReviewAndACancelStays()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -220,7 +220,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job13_TheReviewRescansKeepsEditsAndEnterGoesOn()
+        public void TheReviewRescansKeepsEditsAndEnterGoesOn()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -235,7 +235,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job14_TheBatterysCodeOpensTheReviewInBatteryMode()
+        public void TheBatterysCodeOpensTheReviewInBatteryMode()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -246,7 +246,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job15_RegistrationRunsItsStepsInOrderAndShowsTheServersMessage()
+        public void RegistrationRunsItsStepsInOrderAndShowsTheServersMessage()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -257,7 +257,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job16_AFailedRegistrationDeletesTheAddedUnitAndReplacesItsMessage()
+        public void AFailedRegistrationDeletesTheAddedUnitAndReplacesItsMessage()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
@@ -292,7 +292,7 @@ namespace syroNex.Tests
         }
 
         [Fact]
-        public void Job18_TheSavedStateAndTheGridSurviveARestart()
+        public void TheSavedStateAndTheGridSurviveARestart()
         {
             using var lab = new PhoneLab();
             lab.StartServer();
